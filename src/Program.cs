@@ -87,6 +87,7 @@ namespace FortuneReqSender
             req = WebRequest.Create(requestUrl + requestRequest);
             // Only the request matters here; the exec reply body is not read.
             res = req.GetResponse();
+            res.Close();
         }
     }
 
