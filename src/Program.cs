@@ -24,7 +24,7 @@ namespace FortuneReqSender
             string requestUrl = "";
             // This value is sent as the date parameter of create.json.
             string clientNumber = "0";
-            string requestRequest = "";
+            string requestPath = "";
             string confContent = "";
 
             ArrayList clientList = new ArrayList();
@@ -61,10 +61,10 @@ namespace FortuneReqSender
             }
 
             // create.json 占い結果作成
-            requestRequest = "create.json?family_name=" + args[0] + "&name=" + args[1] + "&year=" + args[2] + "&month=" + args[3] + "&date=" +
+            requestPath = "create.json?family_name=" + args[0] + "&name=" + args[1] + "&year=" + args[2] + "&month=" + args[3] + "&date=" +
                 clientNumber + "&extra=&animal=0&bakuretsu=0&color=0&enneagram=0&fortune2010=0&omikuzi=0&pi=0&taroto2011=0&占い=0&pinball=1";
 
-            req = WebRequest.Create(requestUrl + requestRequest);
+            req = WebRequest.Create(requestUrl + requestPath);
             res = req.GetResponse();
             using (res)
             {
@@ -82,9 +82,9 @@ namespace FortuneReqSender
 
             // The id returned by create.json picks the reading to run, so the create step must
             // finish and parse first.
-            requestRequest = "exec.json?id=" + resultService.data.id;
+            requestPath = "exec.json?id=" + resultService.data.id;
 
-            req = WebRequest.Create(requestUrl + requestRequest);
+            req = WebRequest.Create(requestUrl + requestPath);
             // Only the request matters here; the exec reply body is not read.
             res = req.GetResponse();
             res.Close();
