@@ -27,7 +27,7 @@ namespace FortuneReqSender
             string requestPath = "";
             string confContent = "";
 
-            ArrayList clientList = new ArrayList();
+            ArrayList confLines = new ArrayList();
 
             WebRequest req;
             WebResponse res;
@@ -38,13 +38,13 @@ namespace FortuneReqSender
             {
                 while ((confContent = reader.ReadLine()) != null)
                 {
-                    clientList.Add(confContent);
+                    confLines.Add(confContent);
                 }
             }
 
-            for (int i = 0; i < clientList.Count; i++)
+            for (int i = 0; i < confLines.Count; i++)
             {
-                string confValue = clientList[i].ToString();
+                string confValue = confLines[i].ToString();
 
                 // Matching is by prefix only, and a later matching line overrides an earlier one.
                 // Without a Client line the number stays "0".
